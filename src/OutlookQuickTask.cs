@@ -330,10 +330,11 @@ namespace VALLAREN.OutlookQuickTask
         static void DisplayMails()
         {
             MAPIFolder inboxFolder = _outlookApplication.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderInbox);
-            // The "may take a while" notice runs on its own thread so that its message box does
-            // not block the search.
+            // The "may take a while" notice runs on its own thread. The search waits until it is
+            // closed: under Mono, Windows Forms crashes when two threads draw windows at once.
             Thread timeoutCheckThread = new Thread(new ThreadStart(ShowMayTakeAWhile));
             timeoutCheckThread.Start();
+            timeoutCheckThread.Join();
 
             DisplayMailsinFolder(inboxFolder, _strSubject);
 
