@@ -932,6 +932,7 @@ namespace VALLAREN.OutlookQuickTask
                     case "/enddate":
                         _strDueDate = GetArgument(args, ref i);
                         break;
+                    case "/s":
                     case "/sd":
                     case "/start":
                     case "/startdate":
@@ -1012,6 +1013,10 @@ namespace VALLAREN.OutlookQuickTask
                     case "/high":
                         _strImportance = "high";
                         _nrCommandLineSwitches++;
+                        break;
+                    case "/sens":
+                    case "/sensitivity":
+                        _strSensitivity = GetArgument(args, ref i);
                         break;
                     case "/private":
                         _strSensitivity = "private";
@@ -1609,7 +1614,7 @@ COMMAND SWITCHES:
 
         /// <summary>
         /// Accepts anything DateTime.Parse reads, otherwise an integer: 1 to 23 means whole hours
-        /// (15 becomes 1500), and 100 to 2358 is read as HHMM, so 1530 becomes "15:30". Only the
+        /// (15 becomes 1500), and 100 to 2359 is read as HHMM, so 1530 becomes "15:30". Only the
         /// time of day is kept and joined to the date part of dtDate, so the caller's date wins.
         /// </summary>
         static DateTime ProcessTimeString(string strTime, DateTime dtDate)
@@ -1631,10 +1636,9 @@ COMMAND SWITCHES:
                     if ((intTime > 0) && (intTime < 24))
                         intTime = intTime * 100;
 
-                    // The upper bound is exclusive, so 2359 itself is refused. Values like 1575
-                    // pass this check, but DateTime.Parse then rejects "15:75" and the outer catch
-                    // aborts.
-                    if ((intTime >= 100) && (intTime < 2359))
+                    // The bound takes 2359 itself. Values like 1575 pass this check, but
+                    // DateTime.Parse then rejects "15:75" and the outer catch aborts.
+                    if ((intTime >= 100) && (intTime <= 2359))
                     {
                         string strTemp = intTime.ToString();
                         string strFirst = strTemp.Substring(0, strTemp.Length - 2);

@@ -43,7 +43,7 @@ namespace OutlookQuickTask.Tests
         public void SwitchesFillTheirFields()
         {
             // Words after a list switch join its list with commas; @word is a category.
-            program.Run("Pack bags @travel /m 12 /bill client A /role lead /card x y /cont Anna Bob /comp Acme Corp /high /sd tomorrow /private");
+            program.Run("Pack bags @travel /m 12 /bill client A /role lead /card x y /cont Anna Bob /comp Acme Corp /high /s tomorrow /sens confidential");
 
             var task = program.Item("Pack bags");
             Assert.Equal("@travel", (string)task.Attribute("Categories"));
@@ -56,7 +56,7 @@ namespace OutlookQuickTask.Tests
             Assert.Equal("olImportanceHigh", (string)task.Attribute("Importance"));
             Assert.Equal(Day(1), (string)task.Attribute("StartDate"));
             Assert.Equal(Day(0), (string)task.Attribute("DueDate"));
-            Assert.Equal("olPrivate", (string)task.Attribute("Sensitivity"));
+            Assert.Equal("olConfidential", (string)task.Attribute("Sensitivity"));
         }
 
         [Fact]
@@ -77,6 +77,7 @@ namespace OutlookQuickTask.Tests
         [Theory]
         [InlineData("9", "09:00", 1, "10:00")]
         [InlineData("15:30", "15:30", 1, "16:30")]
+        [InlineData("2359", "23:59", 2, "00:59")]
         public void StartTimeGivesAppointmentOfOneHour(string time, string start, int endDay, string end)
         {
             program.Run("Late call /tom /st " + time);
