@@ -26,6 +26,7 @@ namespace OutlookQuickTask.Tests
         public readonly string Home = Path.Combine(Path.GetTempPath(), "outlookquicktask-" + Guid.NewGuid().ToString("N"));
         public readonly List<string> Dialogs = new List<string>();
         public string Output = string.Empty;
+        string Errors = string.Empty;
 
         public QuickTask()
         {
@@ -45,11 +46,27 @@ namespace OutlookQuickTask.Tests
         /// </summary>
         public QuickTask Run(string commandLine, params string[] answers)
         {
+            // Mono's windowing (libgdiplus) at times crashes the runtime while it draws a window. Such
+            // a run is run once more from the same store; a second crash fails the test with its output.
+            string before = File.ReadAllText(Store);
+            for (int tries = 1; ; tries++)
+            {
+                int exitCode = Start(commandLine, answers);
+                if (exitCode == 0)
+                    return this;
+                Assert.True(tries < 2, "Exit code " + exitCode + ": " + commandLine + "\n" + Errors);
+                File.WriteAllText(Store, before);
+            }
+        }
+
+        int Start(string commandLine, string[] answers)
+        {
             Dialogs.Clear();
             var start = new ProcessStartInfo("mono", "\"" + Exe + "\" " + commandLine)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
             };
             start.EnvironmentVariables["HOME"] = Home;
             start.EnvironmentVariables["OUTLOOK_STORE"] = Store;
@@ -63,6 +80,7 @@ namespace OutlookQuickTask.Tests
             using (Process program = Process.Start(start))
             {
                 var output = program.StandardOutput.ReadToEndAsync();
+                var errors = program.StandardError.ReadToEndAsync();
                 while (!program.WaitForExit(200))
                 {
                     if (watch.Elapsed > TimeSpan.FromSeconds(60))
@@ -86,8 +104,9 @@ namespace OutlookQuickTask.Tests
                     }
                 }
                 Output = output.Result;
+                Errors = errors.Result;
+                return program.ExitCode;
             }
-            return this;
         }
 
         /// <summary>
