@@ -267,7 +267,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         internal MailItem(XElement element) : base(element) { }
 
-        public string SenderName { get { return Get(""); } }
         public DateTime ReceivedTime { get { return Get(None); } }
     }
 }
