@@ -487,6 +487,10 @@ namespace VALLAREN.OutlookQuickTask
                     {
                         if (_taskInOutlookFolder != null)
                         {
+                            // Sends Main down the task path even when a time switch was given, so
+                            // an update never writes to an appointment.
+                            _bAppointment = false;
+
                             if (_taskInOutlookFolder.IsRecurring)
                                 MessageBox.Show("Please note that this is a recurring task!",
                                     _strMessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -639,10 +643,16 @@ namespace VALLAREN.OutlookQuickTask
                 _strDueDate = "today";
             if (!_bExistingItemSelected && (_strStartDate == string.Empty))
                 _strStartDate = _strDueDate;
-            if (!_bExistingItemSelected && (_strDueDate == "nodate"))
+            if (_strDueDate == "nodate")
             {
                 _strStartDate = string.Empty;
                 _strDueDate = string.Empty;
+                // An existing task's dates are cleared by setting Outlook's empty date.
+                if (_bExistingItemSelected)
+                {
+                    _taskToBeCreatedOrUpdated.StartDate = new DateTime(4501, 1, 1);
+                    _taskToBeCreatedOrUpdated.DueDate = new DateTime(4501, 1, 1);
+                }
             }
 
             try
@@ -993,8 +1003,9 @@ namespace VALLAREN.OutlookQuickTask
                     case "/datecompleted":
                         _strDateCompleted = GetArgument(args, ref i);
                         // Task-only fields imply /update, so they edit an existing task instead of
-                        // creating a new one. They are counted through GetArgument.
+                        // creating a new one. Besides GetArgument's count they count as /update.
                         _bUpdate = true;
+                        _nrCommandLineSwitches++;
                         break;
                     case "/perc":
                     case "/percent":
@@ -1002,6 +1013,7 @@ namespace VALLAREN.OutlookQuickTask
                     case "/percentcomplete":
                         _strPercentComplete = GetArgument(args, ref i);
                         _bUpdate = true;
+                        _nrCommandLineSwitches++;
                         break;
                     case "/complete":
                     case "/completed":
@@ -1075,17 +1087,20 @@ namespace VALLAREN.OutlookQuickTask
                     case "/status":
                         _strStatus = GetArgument(args, ref i);
                         _bUpdate = true;
+                        _nrCommandLineSwitches++;
                         break;
                     case "/actual":
                     case "/actualwork":
                         _strActualWork = GetArgument(args, ref i);
                         _bUpdate = true;
+                        _nrCommandLineSwitches++;
                         break;
                     case "/tot":
                     case "/total":
                     case "/totalwork":
                         _strTotalWork = GetArgument(args, ref i);
                         _bUpdate = true;
+                        _nrCommandLineSwitches++;
                         break;
                     case "/card":
                     case "/carddata":
@@ -1339,7 +1354,7 @@ COMMAND SWITCHES:
                     {
                         if (line.StartsWith(strSearch, StringComparison.CurrentCultureIgnoreCase))
                         {
-                            string[] strArgs = line.Split(delimiters);
+                            string[] strArgs = line.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
                             // Recursion shares all the static state, so options from the file
                             // merge with the ones already parsed. The file line's own checks and
                             // subject trim run before the outer loop resumes.

@@ -56,6 +56,13 @@ namespace OutlookQuickTask.Tests
 
             program.Run("Flowers /complete", "y");
             Assert.Equal("True", (string)program.Item("Buy flowers").Attribute("Complete"));
+
+            // A task field alone implies /update, and a time switch leaves a found task a task.
+            program.Run("Flowers /perc 30", "y");
+            program.Run("Flowers /update /st 1500 /p low", "y");
+            var flowers = program.Item("Buy flowers");
+            Assert.Equal("30", (string)flowers.Attribute("PercentComplete"));
+            Assert.Equal("olImportanceLow", (string)flowers.Attribute("Importance"));
         }
 
         [Fact]
@@ -126,6 +133,12 @@ namespace OutlookQuickTask.Tests
             var task = program.Item("Weekly review");
             Assert.Equal(Day(1), (string)task.Attribute("DueDate"));
             Assert.Equal("olImportanceHigh", (string)task.Attribute("Importance"));
+
+            // With optional slashes, double and trailing spaces in a line make no empty words.
+            program.Run("/settings", "Tab Tab space Return");
+            File.WriteAllText(Path.Combine(program.Home, "tasklist.txt"), "Daily  check tom \n");
+            program.Run("/f daily");
+            Assert.Equal(Day(1), (string)program.Item("Daily check").Attribute("DueDate"));
         }
 
         [Fact]
