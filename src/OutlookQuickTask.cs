@@ -478,8 +478,7 @@ namespace VALLAREN.OutlookQuickTask
                         if (_bSaveAsAppointment)
                             msg = "Do you want to save the following task as an appointment?\n\n";
                         string description = GetTaskOrAppointmentDescription(potentialTaskOrAppointment);
-                        string strCaption = _strMessageBoxCaption;
-                        res = MessageBox.Show(msg + description, strCaption,
+                        res = MessageBox.Show(msg + description, _strMessageBoxCaption,
                             MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
                     }
 
@@ -1239,15 +1238,12 @@ namespace VALLAREN.OutlookQuickTask
                 }
             }
 
-            args = processedArgs.ToArray();
-            return args;
+            return processedArgs.ToArray();
         }
 
         static void GiveHelp()
         {
-            string strHelp = string.Empty;
-
-            strHelp = strHelp + @"EXAMPLES:
+            string strHelp = @"EXAMPLES:
 
 do Buy flowers for husband /date tomorrow /priority high
 do Buy flowers for wife /d tomorrow /p high
