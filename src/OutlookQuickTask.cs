@@ -271,9 +271,9 @@ namespace VALLAREN.OutlookQuickTask
 
             Items itemsFound = folder.Items.Restrict(strSearchString);
             itemsFound.Sort("ReceivedTime", true);
-            int nrTasksFound = itemsFound.Count;
+            int nrMailsFound = itemsFound.Count;
 
-            if (nrTasksFound > 0)
+            if (nrMailsFound > 0)
             {
                 // Only the first restricted item decides whether the folder is treated as a mail
                 // folder. Later items end the loop at the first one that is not a MailItem.
@@ -288,7 +288,7 @@ namespace VALLAREN.OutlookQuickTask
                     strFolderPath = strFolderPath.Replace("%2F", "/");
 
                     DialogResult result = MessageBox.Show("Folder: " + strFolderPath +
-                        "\n\nFound " + nrTasksFound.ToString() + " matches for \"" + strSearch + "\"\n\nDisplay?",
+                        "\n\nFound " + nrMailsFound.ToString() + " matches for \"" + strSearch + "\"\n\nDisplay?",
                         "Folder: " + folder.FullFolderPath, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
                     if (result == DialogResult.Cancel)
                         Abort();
@@ -332,9 +332,9 @@ namespace VALLAREN.OutlookQuickTask
             MAPIFolder inboxFolder = _outlookApplication.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderInbox);
             // The "may take a while" notice runs on its own thread. The search waits until it is
             // closed: under Mono, Windows Forms crashes when two threads draw windows at once.
-            Thread timeoutCheckThread = new Thread(new ThreadStart(ShowMayTakeAWhile));
-            timeoutCheckThread.Start();
-            timeoutCheckThread.Join();
+            Thread mayTakeAWhileThread = new Thread(new ThreadStart(ShowMayTakeAWhile));
+            mayTakeAWhileThread.Start();
+            mayTakeAWhileThread.Join();
 
             DisplayMailsinFolder(inboxFolder, _strSubject);
 
@@ -1570,17 +1570,17 @@ COMMAND SWITCHES:
             return impStatus;
         }
 
-        static int ProcessIntString(string strLong)
+        static int ProcessIntString(string strInt)
         {
             int intRes = -1;
 
             try
             {
-                intRes = Convert.ToInt32(strLong);
+                intRes = Convert.ToInt32(strInt);
             }
             catch
             {
-                Abort("Cannot convert " + strLong + " to number");
+                Abort("Cannot convert " + strInt + " to number");
             }
 
             return intRes;
